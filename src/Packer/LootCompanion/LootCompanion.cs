@@ -90,6 +90,7 @@ namespace Packer.LootCompanion
         {
             SetTaskObject();
             UpdateHappy();
+            UpdateExhuation();
 
             isHeld = Held();
             UpdateAgentState();
@@ -222,6 +223,7 @@ namespace Packer.LootCompanion
                 {
                     SetState(CompanionStateEnum.PhysicsIdle);
                     agent.enabled = false;
+                    targetObject = null;
                 }
 
                 return true;
@@ -273,9 +275,7 @@ namespace Packer.LootCompanion
 
             FVRPhysicalObject destination = null;
 
-            // First pass: destination keeps only the last collider whose ItemID is in
-            // specialPickup; later non-matching colliders reset it to null, so a match survives
-            // only if nothing after it clears it.
+            // First pass: destination keeps the first collider whose ItemID is in specialPickup.
             for (int i = 0; i < size; i++)
             {
                 if (colbuffer[i].attachedRigidbody != null)
@@ -295,6 +295,7 @@ namespace Packer.LootCompanion
                             }
                         }
                         if (flag) destination = null;
+                        else break;
                     }
                 }
             }
@@ -327,7 +328,7 @@ namespace Packer.LootCompanion
                     {
                         //try find nav mesh
                         bool flag = NavMesh.SamplePosition(destination.transform.position, out NavMeshHit hit, pickupDistance, NavMesh.AllAreas);
-                        if (!flag) continue;
+                        if (!flag) { destination = null; continue; }
                         
                         // In trollMode held or slotted items are also taken, except one already in
                         // the mouth.
