@@ -6,7 +6,10 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    public class BaseUnityPlugin : MonoBehaviour { }
+    public class BaseUnityPlugin : MonoBehaviour
+    {
+        protected Logging.ManualLogSource Logger { get; }
+    }
 
     public class PluginInfo { }
 
