@@ -63,7 +63,7 @@ namespace Packer.LootCompanion
         [Header("Network")]
         private bool pickupChecked = false;
         private Transform ownerTransform;
-        private float exhauted = 0f;
+        private float exhausted = 0f;
         private float lookWeight = 0f;
         private bool petted = false;
 
@@ -90,7 +90,7 @@ namespace Packer.LootCompanion
         {
             SetTaskObject();
             UpdateHappy();
-            UpdateExhuation();
+            UpdateExhaustion();
 
             isHeld = Held();
             UpdateAgentState();
@@ -503,20 +503,20 @@ namespace Packer.LootCompanion
             animator.SetLayerWeight(1, happy);
         }
 
-        private void UpdateExhuation()
+        private void UpdateExhaustion()
         {
-            if (currentAnimation == animRun && exhauted < 1)
+            if (currentAnimation == animRun && exhausted < 1)
             {
                 // Same rates as happiness, driven by running; the value is the weight of animator
                 // layer 2.
-                exhauted = Mathf.Clamp01(exhauted += Time.deltaTime * 0.1f);
+                exhausted = Mathf.Clamp01(exhausted += Time.deltaTime * 0.1f);
             }
-            else if (exhauted > 0)
+            else if (exhausted > 0)
             {
-                exhauted = Mathf.Clamp01(exhauted -= Time.deltaTime * 0.02f);
+                exhausted = Mathf.Clamp01(exhausted -= Time.deltaTime * 0.02f);
             }
 
-            animator.SetLayerWeight(2, exhauted);
+            animator.SetLayerWeight(2, exhausted);
         }
 
         //self explanatory
