@@ -73,7 +73,7 @@ namespace Packer.LootCompanion
 
         void Start()
         {
-            handMask = LayerMask.NameToLayer("HandTrigger");
+            handLayer = LayerMask.NameToLayer("HandTrigger");
             colbuffer = new Collider[200];
 
             if (agent == null) agent = GetComponent<NavMeshAgent>();
@@ -544,13 +544,11 @@ namespace Packer.LootCompanion
             }
         }
 
-        private LayerMask handMask;
+        private int handLayer;
 
         private void OnTriggerEnter(Collider collider) 
         {
-            // handMask holds a layer index from NameToLayer, compared directly against the
-            // collider's layer.
-            if (collider.gameObject.layer == handMask)
+            if (collider.gameObject.layer == handLayer)
             {
                 petted = true;
             }
@@ -558,7 +556,7 @@ namespace Packer.LootCompanion
 
         private void OnTriggerExit(Collider collider) 
         {
-            if (collider.gameObject.layer == handMask)
+            if (collider.gameObject.layer == handLayer)
             {
                 petted = false;
             }
