@@ -285,16 +285,16 @@ namespace Packer.LootCompanion
                     //check if it's an item we want, and give it a priority
                     if (destination != null)
                     {
-                        bool flag = true;
+                        bool notListed = true;
                         for (int j = 0; j < specialPickup.Length; j++)
                         {
                             if (destination.ObjectWrapper != null && destination.ObjectWrapper.ItemID == specialPickup[j])
                             {
-                                flag = false;
+                                notListed = false;
                                 break;
                             }
                         }
-                        if (flag) destination = null;
+                        if (notListed) destination = null;
                         else break;
                     }
                 }
@@ -327,8 +327,8 @@ namespace Packer.LootCompanion
                     if (destination != null)
                     {
                         //try find nav mesh
-                        bool flag = NavMesh.SamplePosition(destination.transform.position, out NavMeshHit hit, pickupDistance, NavMesh.AllAreas);
-                        if (!flag) { destination = null; continue; }
+                        bool onNavMesh = NavMesh.SamplePosition(destination.transform.position, out NavMeshHit hit, pickupDistance, NavMesh.AllAreas);
+                        if (!onNavMesh) { destination = null; continue; }
                         
                         // In trollMode held or slotted items are also taken, except one already in
                         // the mouth.
