@@ -22,7 +22,7 @@ public class LootCompanionPlugin : BaseUnityPlugin
     {
         // Checked once at load; every networked call in the companion is gated on this flag so
         // H3MP types are only touched when that plugin is present.
-        LootCompanionPlugin.h3mpEnabled = Chainloader.PluginInfos.ContainsKey("VIP.TommySoucy.H3MP");
+        h3mpEnabled = Chainloader.PluginInfos.ContainsKey("VIP.TommySoucy.H3MP");
     }
 
 

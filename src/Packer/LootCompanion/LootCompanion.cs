@@ -493,11 +493,11 @@ namespace Packer.LootCompanion
                 // Rises at 0.1 per second while petted (about 10 seconds to full) and falls at
                 // 0.02 per second (about 50 seconds to zero); the value is the weight of animator
                 // layer 1.
-                happy = Mathf.Clamp01(happy += Time.deltaTime * 0.1f);
+                happy = Mathf.Clamp01(happy + Time.deltaTime * 0.1f);
             }
             else if (happy > 0)
             {
-                happy = Mathf.Clamp01(happy -= Time.deltaTime * 0.02f);
+                happy = Mathf.Clamp01(happy - Time.deltaTime * 0.02f);
             }
 
             animator.SetLayerWeight(1, happy);
@@ -509,11 +509,11 @@ namespace Packer.LootCompanion
             {
                 // Same rates as happiness, driven by running; the value is the weight of animator
                 // layer 2.
-                exhausted = Mathf.Clamp01(exhausted += Time.deltaTime * 0.1f);
+                exhausted = Mathf.Clamp01(exhausted + Time.deltaTime * 0.1f);
             }
             else if (exhausted > 0)
             {
-                exhausted = Mathf.Clamp01(exhausted -= Time.deltaTime * 0.02f);
+                exhausted = Mathf.Clamp01(exhausted - Time.deltaTime * 0.02f);
             }
 
             animator.SetLayerWeight(2, exhausted);
