@@ -37,7 +37,5 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    public static class Logger { }
-
     public class ManualLogSource { }
 }

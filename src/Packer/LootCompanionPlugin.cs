@@ -1,7 +1,6 @@
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
-using Logger = BepInEx.Logging.Logger;
 
 namespace Packer;
 

@@ -1,12 +1,6 @@
-using System.Linq;
 using FistVR;
 using UnityEngine;
-using H3MP;
-using H3MP.Scripts;
-using H3MP.Networking;
 using UnityEngine.AI;
-using Logger = BepInEx.Logging.Logger;
-using Packer;
 
 namespace Packer.LootCompanion
 {

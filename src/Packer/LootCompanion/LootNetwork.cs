@@ -1,6 +1,4 @@
 using H3MP;
-using H3MP.Scripts;
-using H3MP.Networking;
 using UnityEngine;
 
 namespace Packer.LootCompanion
