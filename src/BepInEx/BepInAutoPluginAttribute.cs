@@ -8,7 +8,7 @@ namespace BepInEx;
 /// defined.
 /// </summary>
 [System.AttributeUsage(
-    System.AttributeTargets.Assembly,
+    System.AttributeTargets.Class,
     Inherited = false,
     AllowMultiple = false)]
 [System.Diagnostics.Conditional("CodeGeneration")]

@@ -8,7 +8,7 @@ namespace BepInEx.Preloader.Core.Patching;
 /// compile time.
 /// </summary>
 [System.AttributeUsage(
-    System.AttributeTargets.Assembly,
+    System.AttributeTargets.Class,
     Inherited = false,
     AllowMultiple = false)]
 [System.Diagnostics.Conditional("CodeGeneration")]
