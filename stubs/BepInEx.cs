@@ -8,7 +8,7 @@ namespace BepInEx
 {
     public class BaseUnityPlugin : MonoBehaviour
     {
-        protected Logging.ManualLogSource Logger { get; }
+        protected Logging.ManualLogSource Logger { get; } = new();
     }
 
     public class PluginInfo { }

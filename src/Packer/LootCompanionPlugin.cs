@@ -19,6 +19,7 @@ public class LootCompanionPlugin : BaseUnityPlugin
 
     private void Awake()
     {
+        Logger = base.Logger;
         // Checked once at load; every networked call in the companion is gated on this flag so
         // H3MP types are only touched when that plugin is present.
         h3mpEnabled = Chainloader.PluginInfos.ContainsKey("VIP.TommySoucy.H3MP");
