@@ -534,7 +534,7 @@ namespace Packer.LootCompanion
             {
                 Gizmos.color = Color.yellow;
                 // Draw box bounds
-                Gizmos.DrawWireCube(scanVolume.position, scanVolume.localScale * 0.5f);
+                Gizmos.DrawWireCube(scanVolume.position, scanVolume.localScale);
             }
         }
 
